@@ -2,7 +2,6 @@ using Knx.Ets.Sdk;
 using Knx.Ets.Sdk.MasterData;
 using Knx.Ets.Sdk.Product;
 using Knx.Ets.Sdk.Project;
-using Knx.Ets.Sdk.ProjectElementSelection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

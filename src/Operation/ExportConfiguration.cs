@@ -105,7 +105,7 @@ namespace Ixmebex.KnxPanel.Operation
 
             var deviceInfo = new DeviceInfo
             {
-                    project  = _project.Name.RemoveInvalidCharacters(),
+                    project  = Utils.RemoveInvalidCharacters(_project.Name),
                     address  = _device.IndividualAddressString,
                     location = _device.Location,
                     name     = _device.Name,

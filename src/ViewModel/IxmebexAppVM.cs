@@ -18,7 +18,6 @@ namespace Ixmebex.KnxPanel.ViewModel
     using Ixmebex.KnxPanel.View;
 
     using Knx.Ets.Sdk.AddIns.AddInViews;
-    using Knx.Ets.Sdk.AddIns.AddInViews.UserControls;
     using Knx.Ets.Sdk.Project;
     using Ixmebex.KnxPanel.Service;
 
