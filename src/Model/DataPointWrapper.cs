@@ -19,6 +19,8 @@ namespace Ixmebex.KnxPanel.Model
             _datapointType = datapointType;
         }
 
+        public string Id => _datapointType.Id;
+
         /// <summary>
         /// True when the type's size in bits equals the object's; a subtype has its parent's size.
         /// </summary>

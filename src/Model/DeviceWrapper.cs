@@ -186,6 +186,7 @@ namespace Ixmebex.KnxPanel.Model
                     }
 
                     _dataPointTypes = value;
+                    OnPropertyChanged("DatapointTypes");
                 }
             }
         }
