@@ -34,8 +34,8 @@ namespace Ixmebex.KnxPanel.Operation
                                 Action<int, string>    progress)
         {
             var functionTextByteArrayWithoutIdentifier = device.GetBinaryData("FunctionTexts");
-            // A one-byte array, so the length check below never returns early.
-            var newObjectItemsBytes                    = new byte[1];
+            // The panel configuration the device stores; a device holding none returns below.
+            var newObjectItemsBytes                    = device.GetParameterBlobValue("P-2_R-2") ?? new byte[0];
 
             if (newObjectItemsBytes.Length == 0)
                 return;
@@ -93,7 +93,7 @@ namespace Ixmebex.KnxPanel.Operation
 
                     device.SetParameterValues(parameterIdToValue);
 
-                    // The object blob is replaced by the newly built bytes on every update.
+                    // The stored panel configuration is written back on every update.
                     device.SetParameterBlobValue("P-2_R-2", newObjectItemsBytes);
 
                     device.UpdateCommunicationObjects(comObjectsToRelease);

@@ -32,6 +32,7 @@ namespace Ixmebex.KnxPanel.ViewModel
         private readonly Project _project;
         private ICommand _importFileCommand;
         private ICommand _exportFileCommand;
+        private ICommand _updateCommand;
         private readonly IServiceProvider _serviceProvider;
 
 
@@ -341,6 +342,50 @@ namespace Ixmebex.KnxPanel.ViewModel
                 {
                     // Only CanImport is raised again after export, not CanExport.
                     this.Dispatcher.BeginInvoke(new Action(() => { this.OnPropertyChanged(() => this.CanImport); }));
+                    if (t.Exception != null)
+                    {
+                        KnxPanelIxmebexApp.Logger.ErrorFormat($"{t.Exception}");
+                        var dialog = this._serviceProvider.GetService<IDialogService>();
+                        dialog?.ShowMessageBox(string.Join(Environment.NewLine, t.Exception.Flatten().InnerExceptions.Select(d => d.Message)),
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Warning, MessageBoxResult.OK);
+                    }
+                }, TaskScheduler.FromCurrentSynchronizationContext());
+
+            this.Run(task);
+        }
+
+        /// <summary>
+        /// Gets the command that rebuilds the com objects from what the device stores.
+        /// </summary>
+        public ICommand UpdateCommand
+        {
+            get
+            {
+                if (this._updateCommand == null)
+                {
+                    this._updateCommand = new RelayCommand(this.Update, () => this.CanImport);
+                }
+
+                return this._updateCommand;
+            }
+        }
+
+        /// <summary>
+        /// Updates the selected device from its stored configuration.
+        /// </summary>
+        private void Update()
+        {
+            var task = new UpdateFromDevice().UpdateAsync(this._project, this._device, KnxPanelIxmebexApp.Logger,
+                this.CancellationToken,
+                (percent, text) =>
+                {
+                    this.ReportProgress(percent, text);
+                });
+
+            task.ContinueWith(
+                t =>
+                {
                     if (t.Exception != null)
                     {
                         KnxPanelIxmebexApp.Logger.ErrorFormat($"{t.Exception}");
