@@ -22,6 +22,7 @@ namespace EtsHost
         [STAThread]
         private static void Main()
         {
+            var application = new Application();
             var project = new Project { Name = "Example house", Root = new ProjectRoot { ProductLanguage = CultureInfo.GetCultureInfo("en") } };
             var switching = new DatapointType { Id = "DPT-1", SizeInBit = 1 };
             switching.DatapointSubtypes.Add(new DatapointSubtype { Id = "DPST-1-1", DatapointType = switching });
@@ -44,7 +45,7 @@ namespace EtsHost
             device.ParameterInstanceRefs.Add(new ParameterInstanceRef { Id = "M-0004_A-0131_P-1_R-1", IsActive = true, Value = 0u, ParameterRef = number });
             for (int n = 2; n <= 4; n++)
             {
-                device.ParameterInstanceRefs.Add(new ParameterInstanceRef { Id = $"M-0004_A-0131_P-{n}_R-{n}", IsActive = true, ParameterRef = blob });
+                device.ParameterInstanceRefs.Add(new ParameterInstanceRef { Id = $"M-0004_A-0131_P-{n}_R-{n}", IsActive = true, Value = new byte[0], ParameterRef = blob });
             }
 
             for (uint i = 0; i < 4; i++)
@@ -63,7 +64,7 @@ namespace EtsHost
             var app = new KnxPanelIxmebexApp();
             app.Initialize(new AddInContext { Project = project, HostNotification = new HostNotification(), EtsResources = new BlankResources() });
             var window = new Window { Title = "ETS", Width = 1000, Height = 700, Content = app.GetDcaUi(new[] { device }) };
-            new Application().Run(window);
+            application.Run(window);
         }
 
         private class HostNotification : IHostNotification
