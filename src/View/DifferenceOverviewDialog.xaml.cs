@@ -1,12 +1,13 @@
 namespace Ixmebex.KnxPanel.View
 {
+    using System.ComponentModel;
     using System.Windows;
 
     using Ixmebex.KnxPanel.ViewModel;
 
     /// <summary>
-    /// Lists the connected group objects that an import changes; Yes and No set the view model's
-    /// Result and close the dialog.
+    /// Lists the connected group objects that an import changes; the answer goes to the view
+    /// model's Result.
     /// </summary>
     public partial class DifferenceOverviewDialog : Window
     {
@@ -21,10 +22,14 @@ namespace Ixmebex.KnxPanel.View
             this.DialogResult = true;
         }
 
-        private void OnNo(object sender, RoutedEventArgs e)
+        private void OnClosing(object sender, CancelEventArgs e)
         {
-            ((DifferenceOverviewDialogVM)this.DataContext).Result = MessageBoxResult.No;
-            this.DialogResult = false;
+            // Closing without Yes, by No or by the window's close button, answers No.
+            var viewModel = (DifferenceOverviewDialogVM)this.DataContext;
+            if (viewModel.Result != MessageBoxResult.Yes)
+            {
+                viewModel.Result = MessageBoxResult.No;
+            }
         }
     }
 }
