@@ -219,7 +219,7 @@ namespace Ixmebex.KnxPanel.Model
                             var theParameter = (ParameterTypeNumber)parameterType;
                             if (theParameter.NumberType == NumberTypes.Signed)
                             {
-                                int ival = Convert.ToInt32(item.Value);
+                                int ival = unchecked((int)item.Value);
                                 _logger?.DebugFormat("Parameter {0} with ParameterTypeNumber is set to {1}", item.Key, ival);
                                 // Writes only when the value differs, which avoids needless change
                                 // notifications on the device.

@@ -1,4 +1,5 @@
 using Ionic.Zlib;
+using Ixmebex.KnxPanel.Properties;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,17 +20,18 @@ namespace Ixmebex.KnxPanel.Model
         public static IEnumerable<byte[]> GetImportFileParts(string path)
         {
             long currentPosition = 0;
-            using (FileStream inputFile = new FileStream(path, FileMode.Open))
+            using (FileStream inputFile = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 while (currentPosition < inputFile.Length)
                 {
                     inputFile.Position = currentPosition;
                     byte[] lengthBytes = new byte[4];
                     inputFile.Read(lengthBytes, 0, 4);
-                    // A truncated file still gets a buffer of partLength bytes, because the result
-                    // of Read is not checked.
                     int partLength = BitConverter.ToInt32(lengthBytes, 0);
                     currentPosition += 4;
+                    // A truncated file or a bad length is refused rather than read as zeros.
+                    if (partLength < 0 || partLength > inputFile.Length - currentPosition)
+                        throw new Exception(Resources.ErrorMessage_InvalidFormat);
                     inputFile.Position = currentPosition;
                     byte[] importFilePart = new byte[partLength];
                     inputFile.Read(importFilePart, 0, partLength);

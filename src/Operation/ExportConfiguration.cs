@@ -117,7 +117,7 @@ namespace Ixmebex.KnxPanel.Operation
 
             // Device info is compressed, but its identifier prefix is left uncompressed so the
             // importer can recognise the part from its first four bytes.
-            byte[] infoArray = FkpFile.ZlibCompressed(Encoding.ASCII.GetBytes(infoJson));
+            byte[] infoArray = FkpFile.ZlibCompressed(Encoding.UTF8.GetBytes(infoJson));
 
             byte[] stream = Encoding.ASCII.GetBytes(DeviceInfo.Identifier);
 
@@ -155,6 +155,7 @@ namespace Ixmebex.KnxPanel.Operation
             catch (Exception ex)
             {
                 _logger.ErrorFormat("Error creating file {0}: {1}", path, ex);
+                onExportError?.Invoke(ex.Message);
                 // Rethrown after logging so the caller still sees the failure.
                 throw;
             }

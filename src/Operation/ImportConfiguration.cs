@@ -346,7 +346,7 @@ namespace Ixmebex.KnxPanel.Operation
                 }
                 catch (Exception ex)
                 {
-                    _logger.ErrorFormat("Error setting values for parameter {0}: {1}", _device.DisplayName, ex);
+                    _logger?.ErrorFormat("Error setting values for parameter {0}: {1}", _device.DisplayName, ex);
 
                     marker?.Discard();
 

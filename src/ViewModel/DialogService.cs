@@ -26,10 +26,10 @@ namespace Ixmebex.KnxPanel.ViewModel
                 // The owner is looked up once and then cached for the life of this service.
                 if (this._owner == null)
                 {
-                    this._owner = Window.GetWindow(this._dependencyObject);
+                    this._owner = this._dependencyObject != null ? Window.GetWindow(this._dependencyObject) : null;
                     if (this._owner == null)
                     {
-                        this._dependencyObject.GetType();
+                        this._dependencyObject?.GetType();
                         DependencyObject dobj = this._dependencyObject;
                         // When the element is not yet attached to a window, the visual tree is
                         // walked upward as a second way to find one.

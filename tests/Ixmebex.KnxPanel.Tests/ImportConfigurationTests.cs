@@ -5,6 +5,9 @@ using System.Threading;
 using Ixmebex.KnxPanel.Model;
 using Ixmebex.KnxPanel.Operation;
 using Ixmebex.KnxPanel.Properties;
+using Knx.Ets.Common.Types.Enumerations;
+using Knx.Ets.Sdk.Product;
+using Knx.Ets.Sdk.Project;
 using Xunit;
 
 namespace Ixmebex.KnxPanel.Tests
@@ -49,6 +52,22 @@ namespace Ixmebex.KnxPanel.Tests
             Assert.Equal(16u, parameters["P-24_R-24"]);
             Assert.Equal(9u, parameters["P-25_R-25"]);
             Assert.Equal(6, parameters.Count);
+        }
+
+        [Fact]
+        public void SignedParameterTakesTheNegativeValueOfItsBitPattern()
+        {
+            var signed = new ParameterInstanceRef
+            {
+                Id = "M-0004_A-0131_P-9_R-9",
+                ParameterRef = new ParameterRef { Parameter = new Parameter { ParameterType = new ParameterTypeNumber { NumberType = NumberTypes.Signed } } }
+            };
+            var device = new Device();
+            device.ParameterInstanceRefs.Add(signed);
+
+            Devices.Wrap(device).SetParameterValues(new Dictionary<string, uint> { { "P-9_R-9", unchecked((uint)-2) } });
+
+            Assert.Equal(-2, signed.Value);
         }
 
         [Fact]
