@@ -9,7 +9,7 @@ namespace Ixmebex.KnxPanel.Service
         {
             // Every logger name gets the same fixed prefix, so this add-in's entries share one
             // category root.
-            return new EtsLogger(new Logger("FENNORIO KNX Smart Panel 8." + name));
+            return new EtsLogger(new Logger(ManufacturerConstants.AppName + "." + name));
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Ixmebex.KnxPanel.ViewModel
                 // The project name is stripped of invalid path characters and given a trailing
                 // separator, so Path.GetDirectoryName on this path returns the project folder
                 // itself rather than its parent.
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Fennorio\\KnxSmartPanel", $@"{Utils.RemoveInvalidCharacters(this._project.Name)}\");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ManufacturerConstants.ManufacturerDirectory, $@"{Utils.RemoveInvalidCharacters(this._project.Name)}\");
             }
         }
 
@@ -92,7 +92,7 @@ namespace Ixmebex.KnxPanel.ViewModel
             {
                 // With an individual address the name becomes "knxpanel_" plus the address string
                 // and ".ksp"; without one it is just "knxpanel.ksp".
-                return $@"knxpanel{(this._device.IndividualAddress.HasValue? "_" + this._device.IndividualAddressString : string.Empty)}.ksp";
+                return $@"knxpanel{(this._device.IndividualAddress.HasValue? "_" + this._device.IndividualAddressString : string.Empty)}{ManufacturerConstants.FileExtension}";
             }
         }
 
@@ -164,7 +164,7 @@ namespace Ixmebex.KnxPanel.ViewModel
                 }
                 path = this._serviceProvider.GetService<IDialogService>().ShowOpenFileDialog(
                 this.DefaultPath,
-                Properties.Resources.FkpFileFilter + "|*.ksp",
+                Properties.Resources.FkpFileFilter + "|*" + ManufacturerConstants.FileExtension,
                 "ksp"
                 );
             }
@@ -176,11 +176,11 @@ namespace Ixmebex.KnxPanel.ViewModel
             }
 
 
-            var importer = new ImportConfiguration(this._project, this._device, path, KnxPanelIxmebexApp.Logger, 4);
+            var importer = new ImportConfiguration(this._project, this._device, path, KnxPanelIxmebexApp.Logger, ManufacturerConstants.KnxManufacturerId);
             // The checks below run in a fixed order: version, then extension and manufacturer,
             // then device. Each failure shows its own message and stops the import before any data
             // is changed.
-            importer.Initialize(".ksp");
+            importer.Initialize(ManufacturerConstants.FileExtension);
 
             try
             {
@@ -197,7 +197,7 @@ namespace Ixmebex.KnxPanel.ViewModel
 
             try
             {
-                importer.CheckFileExtensionAndManufacturer(false);
+                importer.CheckFileExtensionAndManufacturer(ManufacturerConstants.IgnoreMissingExtensionInfo);
             }
             catch (Exception ex)
             {
@@ -314,7 +314,7 @@ namespace Ixmebex.KnxPanel.ViewModel
 
             var path = this._serviceProvider.GetService<IDialogService>().ShowSaveFileDialog(
                 this.DefaultPath,
-                Properties.Resources.FkpFileFilter + "|*.ksp", DefaultKnxPanelFileName);
+                Properties.Resources.FkpFileFilter + "|*" + ManufacturerConstants.FileExtension, DefaultKnxPanelFileName);
 
             if (string.IsNullOrEmpty(path))
             {
@@ -328,7 +328,7 @@ namespace Ixmebex.KnxPanel.ViewModel
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
             }
 
-            var exporter = new ExportConfiguration(KnxPanelIxmebexApp.Logger, 4, ".ksp");
+            var exporter = new ExportConfiguration(KnxPanelIxmebexApp.Logger, ManufacturerConstants.KnxManufacturerId, ManufacturerConstants.FileExtension);
             var task = exporter.ExportAsync(this._project, this._device, path,
                 this.CancellationToken,
                 (percent, text) =>
@@ -431,9 +431,9 @@ namespace Ixmebex.KnxPanel.ViewModel
         {
             get
             {
-                if (!string.IsNullOrEmpty("QR_SP08.png"))
+                if (!string.IsNullOrEmpty(ManufacturerConstants.QRCodeFile))
                 {
-                    return $"Resources/{"QR_SP08.png"}";
+                    return $"Resources/{ManufacturerConstants.QRCodeFile}";
                 }
 
                 return null;
@@ -444,7 +444,7 @@ namespace Ixmebex.KnxPanel.ViewModel
         {
             get
             {
-                return !string.IsNullOrEmpty("QR_SP08.png");
+                return !string.IsNullOrEmpty(ManufacturerConstants.QRCodeFile);
             }
         }
 
