@@ -101,9 +101,8 @@ namespace Ixmebex.KnxPanel.Model
                 }
 
                 currentIndex++;
-                // Progress is the percentage of items processed, e.g. 3 of 12 gives 25. The long
-                // cast keeps 100 * index from overflowing uint.
-                progress?.Invoke((int)((long)(100 * currentIndex) / idToObjectItems.Count), Resources.ProgressText_DeterminateParameterValues);
+                // Progress is the percentage of items processed, e.g. 3 of 12 gives 25.
+                progress?.Invoke((int)(100 * currentIndex / idToObjectItems.Count), Resources.ProgressText_DeterminateParameterValues);
             }
 
             return newComObjectsToRelease;

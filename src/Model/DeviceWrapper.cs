@@ -71,7 +71,7 @@ namespace Ixmebex.KnxPanel.Model
                 // selection.
                 DatapointTypes =
                     _device.Root.KnxMasterData.DatapointTypes
-                        .SelectMany((Func<DatapointType, IEnumerable<DomObject>>)GetDataPointTypes)
+                        .SelectMany(GetDataPointTypes)
                         .Select(dpst => new DataPointWrapper(coInstance, dpst)).ToList();
 
                 // The default view is shared by the UI, so this filter hides types whose length
@@ -150,7 +150,7 @@ namespace Ixmebex.KnxPanel.Model
             args.Accepted = ((ParameterInstanceRef)args.Item).IsActive;
         }
 
-        public System.ComponentModel.ICollectionView ParameterRef
+        public ICollectionView ParameterRef
         {
             get
             {
@@ -160,7 +160,7 @@ namespace Ixmebex.KnxPanel.Model
             }
         }
 
-        public System.ComponentModel.ICollectionView ActiveComObjects
+        public ICollectionView ActiveComObjects
         {
             get
             {

@@ -107,7 +107,7 @@ namespace Ixmebex.KnxPanel.Model
                                 // out, so its lookup returns null.
                                 if (string.IsNullOrEmpty(localizedText))
                                 {
-                                    localizedText = (string)val[(object)"en"];
+                                    localizedText = (string)val["en"];
                                 }
 
                                 if (!string.IsNullOrEmpty(localizedText))

@@ -159,7 +159,7 @@ namespace Ixmebex.KnxPanel.Model
             //check if changed comobject(s) are connected....
             foreach (uint changedCommObject in changedComObjectsWithConnections.OrderBy(d => d))
             {
-                string grpAddress = string.Join(", ", device.GetConnectedGroupAddresses(changedCommObject).Select(g => g));
+                string grpAddress = string.Join(", ", device.GetConnectedGroupAddresses(changedCommObject));
                 if (!string.IsNullOrEmpty(grpAddress))
                 {
                     differences.Add(string.Format(Properties.Resources.Text_GroupObjectWithConnections_Change, changedCommObject, grpAddress));
@@ -169,7 +169,7 @@ namespace Ixmebex.KnxPanel.Model
             //check if removed comobject(s) are connected....
             foreach (uint removedComObject in removedComObjectsWithConnections.OrderBy(d => d))
             {
-                string grpAddress = string.Join(", ", device.GetConnectedGroupAddresses(removedComObject).Select(g => g));
+                string grpAddress = string.Join(", ", device.GetConnectedGroupAddresses(removedComObject));
                 if (!string.IsNullOrEmpty(grpAddress))
                 {
                     differences.Add(string.Format(Properties.Resources.Text_GroupObjectWithConnections_Delete, removedComObject, grpAddress));

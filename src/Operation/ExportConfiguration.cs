@@ -109,8 +109,7 @@ namespace Ixmebex.KnxPanel.Operation
                     address  = _device.IndividualAddressString,
                     location = _device.Location,
                     name     = _device.Name,
-                    rooms    = AllBuildingPartNames.Select(d => d)
-                                                  .ToArray()
+                    rooms    = AllBuildingPartNames.ToArray()
             };
 
             var infoJson = JsonConvert.SerializeObject(deviceInfo, Newtonsoft.Json.Formatting.Indented);

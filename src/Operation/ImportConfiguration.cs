@@ -286,7 +286,7 @@ namespace Ixmebex.KnxPanel.Operation
                     Dictionary<string, uint> versionSet = new Dictionary<string, uint>();
                     // The device's version parameter is set from the version read from the file,
                     // not from this assembly.
-                    versionSet.Add("P-1_R-1", (uint)VersionInfo.Convert2UShort(_versionInfo));
+                    versionSet.Add("P-1_R-1", VersionInfo.Convert2UShort(_versionInfo));
                     _device.SetParameterValues(versionSet);
 
                     var verificationComObjectArray = new Dictionary<string, uint>();

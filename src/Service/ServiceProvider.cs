@@ -63,7 +63,6 @@ namespace Ixmebex.KnxPanel.Service
                     {
                         return null;
                     }
-                    object obj;
                     if (service.Item1)
                     {
                         var serviceCreator = (Func<object>)service.Item2;
@@ -77,14 +76,10 @@ namespace Ixmebex.KnxPanel.Service
                             _services[serviceType] = Tuple.Create(false, instance);
                         }
 
-                        obj = instance;
-                    }
-                    else
-                    {
-                        obj = service.Item2;
+                        return instance;
                     }
 
-                    return obj;
+                    return service.Item2;
                 }
             }
         }

@@ -57,7 +57,7 @@ namespace Ixmebex.KnxPanel.ViewModel
                 if (this._dispatcher == null || this._dispatcher.CheckAccess())
                     propertyChanged(this, e);
                 else
-                    this._dispatcher.Invoke((Delegate)propertyChanged, this, e);
+                    this._dispatcher.Invoke(propertyChanged, this, e);
             }
         }
 
