@@ -193,8 +193,8 @@ namespace Ixmebex.KnxPanel.Model
                     memoryStream.Position = 0;
                     using (var reader = new StreamReader(memoryStream))
                     {
-                        var xml = reader.ReadToEnd();
-                        functionTextInfo.RetreiveFunctionTexts(xml, languageIdentifier);
+                        var json = reader.ReadToEnd();
+                        functionTextInfo.RetreiveFunctionTexts(json, languageIdentifier);
                     }
                 }
             }

@@ -184,8 +184,8 @@ namespace Ixmebex.KnxPanel.Model
                 return items;
             }
 
-            byte[] uncompressedBytesXml = FkpFile.ZlibUncompress(dbParameterBytes);
-            if (uncompressedBytesXml.Length == 0)
+            byte[] uncompressedJsonBytes = FkpFile.ZlibUncompress(dbParameterBytes);
+            if (uncompressedJsonBytes.Length == 0)
             {
                 return items;
             }
@@ -193,7 +193,7 @@ namespace Ixmebex.KnxPanel.Model
             {
                 try
                 {
-                    using (System.IO.MemoryStream uncompressed = new System.IO.MemoryStream(uncompressedBytesXml))
+                    using (System.IO.MemoryStream uncompressed = new System.IO.MemoryStream(uncompressedJsonBytes))
                     {
                         uncompressed.Position = 0;
                         using (System.IO.StreamReader sr = new System.IO.StreamReader(uncompressed))
@@ -211,7 +211,7 @@ namespace Ixmebex.KnxPanel.Model
                                 JObject functionMap = (JObject)element.First["function_map"];
                                 functionMaps.Add(functionMap);
 
-                                JObject Extenstion = new JObject();
+                                JObject extension = new JObject();
                                 // For thermo logic elements, the linked thermo entry's idactual
                                 // and items ids are added as an extra function map. This lets
                                 // their ids resolve to this element too.
@@ -226,7 +226,7 @@ namespace Ixmebex.KnxPanel.Model
 
                                         if (!string.IsNullOrEmpty(functionMapIdActual))
                                         {
-                                            Extenstion.Add(value, functionMapIdActual);
+                                            extension.Add(value, functionMapIdActual);
                                         }
 
                                         // loop over functions
@@ -237,7 +237,7 @@ namespace Ixmebex.KnxPanel.Model
 
                                             if (!string.IsNullOrEmpty(functionMapIdActual))
                                             {
-                                                Extenstion.Add(value, functionMapIdActual);
+                                                extension.Add(value, functionMapIdActual);
                                             }
                                         }
                                     }
@@ -245,7 +245,7 @@ namespace Ixmebex.KnxPanel.Model
 
                                 // An empty extension is added for every element, so the loop below
                                 // treats all elements the same way.
-                                functionMaps.Add(Extenstion);
+                                functionMaps.Add(extension);
 
                                 //loop over functionmaps (uses internal function map)
                                 foreach (var functionMapItems in functionMaps)

@@ -118,11 +118,11 @@ namespace Ixmebex.KnxPanel.Operation
             // importer can recognise the part from its first four bytes.
             byte[] infoArray = FkpFile.ZlibCompressed(Encoding.UTF8.GetBytes(infoJson));
 
-            byte[] stream = Encoding.ASCII.GetBytes(DeviceInfo.Identifier);
+            byte[] identifierArray = Encoding.ASCII.GetBytes(DeviceInfo.Identifier);
 
-            var fullInfoArray = new byte[stream.Length + infoArray.Length];
-            Buffer.BlockCopy(stream,    0, fullInfoArray, 0,            stream.Length);
-            Buffer.BlockCopy(infoArray, 0, fullInfoArray, stream.Length, infoArray.Length);
+            var fullInfoArray = new byte[identifierArray.Length + infoArray.Length];
+            Buffer.BlockCopy(identifierArray, 0, fullInfoArray, 0,                      identifierArray.Length);
+            Buffer.BlockCopy(infoArray,       0, fullInfoArray, identifierArray.Length, infoArray.Length);
 
             // Substring(1) drops the leading dot, so ".abc" is stored as "abc"; the extension
             // passed in must therefore start with a single character to drop.
